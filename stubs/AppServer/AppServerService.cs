@@ -117,7 +117,7 @@ namespace AppServer
 
         public int Generic(object[] pDataIN, out object[] pDataOUT)
         {
-            Received("Generic", pDataIN);
+            Received("Generic", (object)pDataIN);
             pDataOUT = pDataIN;
             return pDataIN.Length;
         }
@@ -142,19 +142,19 @@ namespace AppServer
 
         public int GenerarRMT(object[] pDataIN)
         {
-            Received("GenerarRMT", pDataIN);
+            Received("GenerarRMT", (object)pDataIN);
             return pDataIN.Length;
         }
 
         public void AsignaEmpresa(object[] pDataIN)
         {
-            Received("AsignaEmpresa", pDataIN);
+            Received("AsignaEmpresa", (object)pDataIN);
             empresa = pDataIN;
         }
 
         public int EjecutarSQL(object[] pDataIN, out object[] pDataOUT, out string pStError)
         {
-            Received("EjecutarSQL", pDataIN);
+            Received("EjecutarSQL", (object)pDataIN);
             if (pDataIN.Length == 0 || string.IsNullOrEmpty(pDataIN[0] as string))
             {
                 pDataOUT = null;

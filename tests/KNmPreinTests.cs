@@ -1,8 +1,10 @@
 using System;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.InteropServices;
 using System.ServiceModel;
-using KNmPreinBD;
+using System.Text;
 using Xunit;
 
 namespace KNmPreinBD.Tests
@@ -29,7 +31,34 @@ namespace KNmPreinBD.Tests
 
         public void Dispose()
         {
+            client.Dispose();
             host.Close();
+        }
+
+        private void Login()
+        {
+            object dataOut;
+            string error;
+            Assert.Equal(0, client.ProgramLogin(new object[] { "ana" }, out dataOut, out error));
+        }
+
+        /// <summary>
+        /// Runs the action with the console captured and returns what the stand-in printed.
+        /// </summary>
+        private static string Printed(Action action)
+        {
+            TextWriter console = Console.Out;
+            StringWriter printed = new StringWriter();
+            Console.SetOut(printed);
+            try
+            {
+                action();
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            return printed.ToString();
         }
 
         [Fact]
@@ -43,6 +72,186 @@ namespace KNmPreinBD.Tests
 
             Assert.Equal(1, client.ProgramLogin(new object[] { "" }, out dataOut, out error));
             Assert.Equal("The user is not valid", error);
+        }
+
+        [Fact]
+        public void Generic_HandsBackDataAndSendsDBNullAsEmptyString()
+        {
+            Login();
+            object dataOut;
+            Assert.Equal(2, client.Generic(new object[] { "a", 5 }, out dataOut));
+            Assert.Equal(new object[] { "a", 5 }, (object[])dataOut);
+
+            Assert.Equal(1, client.Generic(DBNull.Value, out dataOut));
+            Assert.Equal(new object[] { "" }, (object[])dataOut);
+        }
+
+        [Fact]
+        public void BuscarFechaServidor_ReturnsServerClock()
+        {
+            Login();
+            Assert.InRange(client.BuscarFechaServidor(), DateTime.Now.AddSeconds(-5), DateTime.Now.AddSeconds(5));
+        }
+
+        [Fact]
+        public void ActualizarSalidasAndAsignaEmpresa_ReachServer()
+        {
+            Login();
+            string printed = Printed(() =>
+            {
+                client.ActualizarSalidas("NM001");
+                client.AsignaEmpresa(new object[] { "EMP7" });
+            });
+            Assert.Contains("ActualizarSalidas NM001", printed);
+            Assert.Contains("AsignaEmpresa [EMP7]", printed);
+        }
+
+        [Fact]
+        public void BuscarPathProgramaArreglo_ReturnsOnePathPerProgram()
+        {
+            Login();
+            object dataOut;
+            client.BuscarPathProgramaArreglo(new object[] { "NM001", "NM002" }, "", "A", "ana", out dataOut);
+            Assert.Equal(new object[] { "/programas/NM001.exe", "/programas/NM002.exe" }, (object[])dataOut);
+        }
+
+        [Fact]
+        public void GenerarRMT_ReturnsServerResult()
+        {
+            Login();
+            Assert.Equal(3, client.GenerarRMT(new object[] { "a", "b", "c" }));
+        }
+
+        [Fact]
+        public void EjecutarSQL_HandsBackDataOrServerError()
+        {
+            Login();
+            object dataOut;
+            string error;
+            Assert.Equal(1, client.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error));
+            Assert.Equal(new object[] { "SELECT 1" }, (object[])dataOut);
+            Assert.Equal("", error);
+
+            Assert.Equal(0, client.EjecutarSQL(new object[] { "" }, out dataOut, out error));
+            Assert.Equal("EjecutarSQL: the statement is empty", error);
+        }
+
+        [Fact]
+        public void ExecRemoteFunction_SendsNameAndDataAndHandsBackData()
+        {
+            Login();
+            object dataOut = null;
+            string error = null;
+            int result = 0;
+            string printed = Printed(() => result = client.ExecRemoteFunction("Calcular", new object[] { "x" }, out dataOut, out error));
+            Assert.Contains("ExecRemoteFunction Calcular | [x]", printed);
+            Assert.Equal(1, result);
+            Assert.Equal(new object[] { "x" }, (object[])dataOut);
+        }
+
+        [Fact]
+        public void AS_ApplyUpdates_StoresPacketThatGetRecordsAndProviderNamesReadBack()
+        {
+            Login();
+            int errorCount;
+            object ownerData = null;
+            byte[] packet = Encoding.UTF8.GetBytes("datos");
+            Assert.Equal(DBNull.Value, client.AS_ApplyUpdates("dspStore", packet, 0, out errorCount, ref ownerData));
+            Assert.Equal(0, errorCount);
+
+            int recsOut;
+            object parameters = DBNull.Value;
+            Assert.Equal(packet, client.AS_GetRecords("dspStore", -1, out recsOut, 0, null, ref parameters, ref ownerData));
+            Assert.Equal(1, recsOut);
+            parameters = new object[] { "p" };
+            client.AS_GetRecords("dspStore", -1, out recsOut, 0, "", ref parameters, ref ownerData);
+            Assert.Equal("", parameters);
+            Assert.Contains("dspStore", (string)client.AS_GetProviderNames());
+        }
+
+        [Fact]
+        public void AS_GetParamsRowRequestAndDataRequest_ReturnServerAnswers()
+        {
+            Login();
+            object ownerData = null;
+            Assert.Equal("dspParams", client.AS_GetParams("dspParams", ref ownerData));
+            Assert.Equal(42, client.AS_RowRequest("dspParams", 42, 1, ref ownerData));
+            Assert.Equal(2, client.AS_DataRequest("dspParams", new object[] { "a", "b" }));
+
+            object result = null;
+            string printed = Printed(() => result = client.AS_DataRequest("dspParams", DBNull.Value));
+            Assert.Equal(1, result);
+            Assert.Contains("AS_DataRequest dspParams | []", printed);
+        }
+
+        [Fact]
+        public void AS_Execute_PassesOrRaisesServerFault()
+        {
+            Login();
+            object parameters = "p";
+            object ownerData = null;
+            client.AS_Execute("dspExec", "UPDATE t", ref parameters, ref ownerData);
+
+            COMException fault = Assert.Throws<COMException>(() => client.AS_Execute("dspExec", "", ref parameters, ref ownerData));
+            Assert.Equal("AS_Execute: the command text is empty", fault.Message);
+        }
+
+        [Fact]
+        public void Dispose_ClosesChannel()
+        {
+            Login();
+            client.Dispose();
+            Assert.Throws<COMException>(() => client.BuscarFechaServidor());
+        }
+
+        [Fact]
+        public void CallBeforeLogin_RaisesServerFault()
+        {
+            COMException fault = Assert.Throws<COMException>(() => client.BuscarFechaServidor());
+            Assert.Equal("BuscarFechaServidor: the session has not logged in", fault.Message);
+        }
+
+        [Fact]
+        public void LostConnection_RebuildsChannelLogsInAgainAndRetries()
+        {
+            Login();
+            host.Close();
+            host = AppServer.Program.Open(port);
+
+            int recsOut;
+            object parameters = DBNull.Value;
+            object ownerData = null;
+            Assert.Null(client.AS_GetRecords("dspNone", -1, out recsOut, 0, "", ref parameters, ref ownerData));
+            Assert.Equal(0, recsOut);
+
+            host.Close();
+            host = AppServer.Program.Open(port);
+            object dataOut;
+            string error;
+            Assert.Equal(1, client.EjecutarSQL(new object[] { "SELECT 2" }, out dataOut, out error));
+            Assert.Equal(new object[] { "SELECT 2" }, (object[])dataOut);
+        }
+
+        [Fact]
+        public void ProgramLogin_WhileServerIsGone_ReturnsTransportError()
+        {
+            Login();
+            host.Close();
+            object dataOut;
+            string error;
+            Assert.Equal(0, client.ProgramLogin(new object[] { "ana" }, out dataOut, out error));
+            Assert.NotEmpty(error);
+            host = AppServer.Program.Open(port);
+        }
+
+        [Fact]
+        public void ValueThatIsNoObjectArray_RaisesCastError()
+        {
+            Login();
+            object dataOut;
+            string error;
+            COMException fault = Assert.Throws<COMException>(() => client.EjecutarSQL("SELECT 1", out dataOut, out error));
+            Assert.StartsWith("System.InvalidCastException", fault.Message);
         }
     }
 }

@@ -18,8 +18,7 @@ namespace KNmPreinBD
         /// </summary>
         void Set_Appserver(string valueA, string valueB);
         /// <summary>
-        /// Returns 0 with the error text when the transport fails, and 1 is treated as a failed
-        /// login.
+        /// Returns 1, a failed login, with the error text when the login or the transport fails.
         /// </summary>
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);

@@ -37,9 +37,10 @@ namespace KNmPreinBD
 
         #region IAppServer members
         /// <summary>
-        /// A fault raised by the service is passed on as is; a communication or timeout failure
-        /// rebuilds the channel, logs in again and retries once. A failure during that retry is not
-        /// caught here and reaches the caller unwrapped.
+        /// A fault raised by the service is passed on as is; a communication failure rebuilds the
+        /// channel, logs in again and retries once. A failure during that retry is not caught here
+        /// and reaches the caller unwrapped. After a timeout the server may already have applied the
+        /// delta, so the channel is rebuilt and the timeout reported without sending it again.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -79,11 +80,7 @@ namespace KNmPreinBD
             {
                 InicializaServer();
 
-                object pData = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (pData == null)
-                    return DBNull.Value;
-                else
-                    return pData;
+                throw new System.Runtime.InteropServices.COMException(time.GetType().FullName + Message);
 
 
 
@@ -97,8 +94,8 @@ namespace KNmPreinBD
         }
 
         /// <summary>
-        /// Normalizes the COM arguments into the object array the contract needs, then forwards
-        /// with the same reconnect and retry rule as AS_ApplyUpdates.
+        /// Normalizes the COM arguments into the object array the contract needs, then forwards;
+        /// a communication or timeout failure rebuilds the channel, logs in again and retries once.
         /// </summary>
         public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object Params, ref object OwnerData)
         {
@@ -339,8 +336,8 @@ namespace KNmPreinBD
 
 
         /// <summary>
-        /// Builds a new channel every time and replaces the old one without closing it. The
-        /// arguments are kept for reconnects.
+        /// Builds a new channel every time and aborts the old one. The arguments are kept for
+        /// reconnects.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
@@ -350,6 +347,8 @@ namespace KNmPreinBD
             KactusDiscovery.ServiceWrapper<IKNmPreinWCF> svcDiscovery =
                  new KactusDiscovery.ServiceWrapper<IKNmPreinWCF>(
                      valueA, valueB);
+            if (com != null)
+                ((System.ServiceModel.IClientChannel)com).Abort();
             com = svcDiscovery.Channel;
 
 
@@ -387,18 +386,18 @@ namespace KNmPreinBD
             }
             catch (System.ServiceModel.CommunicationException eComm)
             {
-                // A transport failure is not thrown. It comes back as result 0 with the message in
-                // p_txtError and 0 as the output data.
+                // A transport failure is not thrown. It comes back as result 1, a failed login, with
+                // the message in p_txtError and 0 as the output data.
                 p_data_out = 0;
                 p_txtError = eComm.Message;
-                return 0;
+                return 1;
 
             }
             catch (TimeoutException time)
             {
                 p_data_out = 0;
                 p_txtError = time.Message;
-                return 0;
+                return 1;
 
             }
             catch (Exception e)
@@ -628,8 +627,9 @@ namespace KNmPreinBD
 
 
         /// <summary>
-        /// The only non-AS_ method that reconnects and retries, once, after a lost connection or a
-        /// timeout. The SQL is therefore sent a second time.
+        /// The only non-AS_ method that reconnects and retries, once, after a lost connection. After
+        /// a timeout the server may already have run the SQL, so the channel is rebuilt and the
+        /// timeout reported without sending it again.
         /// </summary>
         public int EjecutarSQL(Object pDataIN, out Object pDataOUT, out string pStError)
         {
@@ -660,11 +660,7 @@ namespace KNmPreinBD
             {
 
                 InicializaServer();
-                Object[] pData = (Object[])pDataIN;
-                Object[] pDataOut;
-                int pReturn = com.EjecutarSQL(pData, out pDataOut, out pStError);
-                pDataOUT = pDataOut;
-                return pReturn;
+                throw new System.Runtime.InteropServices.COMException(time.GetType().FullName + "  " + Message);
 
 
 

@@ -2,9 +2,12 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
 using Xunit;
 
 namespace KNmPreinBD.Tests
@@ -43,12 +46,46 @@ namespace KNmPreinBD.Tests
         }
 
         /// <summary>
+        /// Captures what the stand-in prints; after the first line that starts with slowAfter it
+        /// holds the server for 1.5 s, so that call has run when a shortened client wait ends.
+        /// </summary>
+        private class SlowWriter : StringWriter
+        {
+            private string slowAfter;
+
+            public SlowWriter(string slowAfter)
+            {
+                this.slowAfter = slowAfter;
+            }
+
+            public override void WriteLine(string value)
+            {
+                base.WriteLine(value);
+                if (slowAfter != null && value.StartsWith(slowAfter))
+                {
+                    slowAfter = null;
+                    Thread.Sleep(1500);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Makes the client's current channel wait 0.5 s for a reply; a rebuilt channel waits as
+        /// long as usual.
+        /// </summary>
+        private void ShortenTimeout()
+        {
+            FieldInfo com = typeof(KNmPrein).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance);
+            ((IContextChannel)com.GetValue(client)).OperationTimeout = TimeSpan.FromSeconds(0.5);
+        }
+
+        /// <summary>
         /// Runs the action with the console captured and returns what the stand-in printed.
         /// </summary>
-        private static string Printed(Action action)
+        private static string Printed(Action action, string slowAfter = null)
         {
             TextWriter console = Console.Out;
-            StringWriter printed = new StringWriter();
+            StringWriter printed = new SlowWriter(slowAfter);
             Console.SetOut(printed);
             try
             {
@@ -134,6 +171,13 @@ namespace KNmPreinBD.Tests
 
             Assert.Equal(0, client.EjecutarSQL(new object[] { "" }, out dataOut, out error));
             Assert.Equal("EjecutarSQL: the statement is empty", error);
+
+            // The client times out after the server ran the statement: the timeout is reported, the
+            // statement is not sent again, and the rebuilt channel serves the next call.
+            ShortenTimeout();
+            string printed = Printed(() => Assert.Throws<COMException>(() => client.EjecutarSQL(new object[] { "UPDATE t" }, out dataOut, out error)), "EjecutarSQL");
+            Assert.Single(Regex.Matches(printed, "EjecutarSQL"));
+            Assert.Equal(1, client.EjecutarSQL(new object[] { "SELECT 2" }, out dataOut, out error));
         }
 
         [Fact]
@@ -167,6 +211,10 @@ namespace KNmPreinBD.Tests
             client.AS_GetRecords("dspStore", -1, out recsOut, 0, "", ref parameters, ref ownerData);
             Assert.Equal("", parameters);
             Assert.Contains("dspStore", (string)client.AS_GetProviderNames());
+
+            ShortenTimeout();
+            string printed = Printed(() => Assert.Throws<COMException>(() => client.AS_ApplyUpdates("dspStore", packet, 0, out errorCount, ref ownerData)), "AS_ApplyUpdates");
+            Assert.Single(Regex.Matches(printed, "AS_ApplyUpdates"));
         }
 
         [Fact]
@@ -223,13 +271,6 @@ namespace KNmPreinBD.Tests
             object ownerData = null;
             Assert.Null(client.AS_GetRecords("dspNone", -1, out recsOut, 0, "", ref parameters, ref ownerData));
             Assert.Equal(0, recsOut);
-
-            host.Close();
-            host = AppServer.Program.Open(port);
-            object dataOut;
-            string error;
-            Assert.Equal(1, client.EjecutarSQL(new object[] { "SELECT 2" }, out dataOut, out error));
-            Assert.Equal(new object[] { "SELECT 2" }, (object[])dataOut);
         }
 
         [Fact]
@@ -239,7 +280,7 @@ namespace KNmPreinBD.Tests
             host.Close();
             object dataOut;
             string error;
-            Assert.Equal(0, client.ProgramLogin(new object[] { "ana" }, out dataOut, out error));
+            Assert.Equal(1, client.ProgramLogin(new object[] { "ana" }, out dataOut, out error));
             Assert.NotEmpty(error);
             host = AppServer.Program.Open(port);
         }

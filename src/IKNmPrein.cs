@@ -16,7 +16,7 @@ namespace KNmPreinBD
         /// <summary>
         /// Must be called first: it creates the channel every other member uses.
         /// </summary>
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string server, string port);
         /// <summary>
         /// Returns 1, a failed login, with the error text when the login or the transport fails.
         /// </summary>

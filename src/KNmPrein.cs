@@ -32,8 +32,8 @@ namespace KNmPreinBD
         /// The two Set_Appserver arguments are kept so a reconnect can build a new channel with the
         /// same settings.
         /// </summary>
-        private String g_valueA;
-        private String g_valueB;
+        private String g_server;
+        private String g_port;
 
         #region IAppServer members
         /// <summary>
@@ -339,14 +339,14 @@ namespace KNmPreinBD
         /// Builds a new channel every time and aborts the old one. The arguments are kept for
         /// reconnects.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string server, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_server = server;
+            g_port = port;
 
             KactusDiscovery.ServiceWrapper<IKNmPreinWCF> svcDiscovery =
                  new KactusDiscovery.ServiceWrapper<IKNmPreinWCF>(
-                     valueA, valueB);
+                     server, port);
             if (com != null)
                 ((System.ServiceModel.IClientChannel)com).Abort();
             com = svcDiscovery.Channel;
@@ -720,7 +720,7 @@ namespace KNmPreinBD
         private void InicializaServer()
         {
 
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_server, g_port);
             // Writes the login outputs back into the saved fields, replacing the result of the
             // first login.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)

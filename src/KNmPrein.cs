@@ -466,8 +466,7 @@ namespace KNmPreinBD
             {
 
 
-                DateTime fecha = com.BuscarFechaServidor();
-                return fecha;
+                return com.BuscarFechaServidor();
 
             }
             catch (System.ServiceModel.FaultException eFaultWCF)
@@ -567,9 +566,7 @@ namespace KNmPreinBD
 
                 Object[] pData = (Object[])pDataIN;
 
-                int pReturn = com.GenerarRMT(pData);
-
-                return pReturn;
+                return com.GenerarRMT(pData);
             }
             catch (System.ServiceModel.FaultException eFaultWCF)
             {

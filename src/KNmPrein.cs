@@ -99,7 +99,7 @@ namespace KNmPreinBD
         /// </summary>
         public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object Params, ref object OwnerData)
         {
-            if ((CommandText == null))
+            if (CommandText == null)
             {
                 // A null command text is sent as an empty string.
                 CommandText = "";
@@ -107,7 +107,7 @@ namespace KNmPreinBD
 
             // DBNull turns into an empty string, which the check below then wraps as a one-element
             // array.
-            if ((Params is System.DBNull))
+            if (Params is System.DBNull)
             {
                 Params = "";
             }
@@ -115,7 +115,7 @@ namespace KNmPreinBD
 
             object[] obj;
 
-            if ((Params is System.Object[]) && !(Params is System.DBNull))
+            if (Params is System.Object[])
             {
                 obj = (object[])Params;
             }
@@ -331,7 +331,7 @@ namespace KNmPreinBD
 
         #endregion
 
-        #region iKNmPrein members
+        #region IKNmPrein members
 
 
 
